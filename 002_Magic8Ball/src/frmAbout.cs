@@ -1,0 +1,189 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+using ImageControls;
+
+namespace Magic8Ball
+{
+	/// <summary>
+	/// Summary description for frmAbout.
+	/// </summary>
+	public class frmAbout : System.Windows.Forms.Form
+	{
+		/// <summary>
+		/// Required designer variable.
+		/// </summary>
+		private System.ComponentModel.IContainer components = null;
+		private ImageButton mBtn = new ImageButton();
+
+		public frmAbout()
+		{
+			//
+			// Required for Windows Form Designer support
+			//
+			InitializeComponent();
+
+			mBtn.UpImage =  Magic8Ball.Properties.Resources.btnAboutClose;
+			mBtn.DownImage = Magic8Ball.Properties.Resources.btnAboutClose_Down;
+			mBtn.Click += new EventHandler(mBtn_Click);
+
+			// Integer division, so with a VGAMultiplier of 2 the button is 62x29.
+			mBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
+			// Uses the size before maximizing; OnResize places the button again whenever the size
+			// changes.
+			mBtn.Location = new Point((Width - mBtn.Width)/2, Height - mBtn.Height);
+			this.Controls.Add(mBtn);
+
+			// Built once at the scaled size so painting only copies it; with a VGAMultiplier of 2
+			// this is 240x320.
+			About = new Bitmap(480/GameForm.VGAMultiplier, 640/GameForm.VGAMultiplier);
+			Graphics g = Graphics.FromImage(About);
+			g.Clear(Color.Black);
+			g.DrawImage
+				( Magic8Ball.Properties.Resources.About
+				, new Rectangle(0, 0, About.Width, About.Height)
+				, new Rectangle(0, 0
+				, Magic8Ball.Properties.Resources.About.Width
+				, Magic8Ball.Properties.Resources.About.Height)
+				, GraphicsUnit.Pixel);
+			g.Dispose();
+
+			WindowState = FormWindowState.Maximized;
+		}
+
+		private void mBtn_Click(object sender, EventArgs e)
+		{
+			Close();
+		}
+
+		/// <summary>
+		/// Clean up any resources being used.
+		/// </summary>
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing )
+			{
+				if(components != null)
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose( disposing );
+		}
+
+		#region Windows Form Designer generated code
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{
+			this.SuspendLayout();
+			// 
+			// frmAbout
+			//
+			this.AutoScaleDimensions = new System.Drawing.SizeF(192F, 192F);
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
+			this.AutoScroll = true;
+			this.BackColor = System.Drawing.Color.Black;
+			this.ClientSize = new System.Drawing.Size(480, 640);
+			this.Location = new System.Drawing.Point(0, 0);
+			this.Name = "frmAbout";
+			this.Text = "frmAbout";
+			this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.frmAbout_Closing);
+			this.ResumeLayout(false);
+
+		}
+		#endregion
+
+		private System.Drawing.Bitmap About;
+		private int RotateAngle;
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			e.Graphics.Clear(Color.Black);
+
+			switch (RotateAngle)
+			{
+				case 0:
+					e.Graphics.DrawImage(About, (GameForm.GameArea.Width - About.Width)/2, 0);
+					break;
+				case 90:
+					// The picture and the close button sit on opposite edges in every orientation,
+					// so they do not overlap.
+					e.Graphics.DrawImage(Rotator.RotateImage(RotateAngle, About)
+						, Width - About.Height
+						, (Height - About.Width)/2);
+					break;
+				case 180:
+					e.Graphics.DrawImage(Rotator.RotateImage(RotateAngle, About)
+						, (Width - About.Width)/2
+						, Height - About.Height);
+					break;
+				case 270:
+					e.Graphics.DrawImage(Rotator.RotateImage(RotateAngle, About)
+						, 0
+						, (Height - About.Width)/2);
+					break;
+				// Any other angle leaves only the black clear.
+				default:
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Left empty so the background is not erased before OnPaint, which clears to black itself;
+		/// this avoids a flash between erase and draw.
+		/// </summary>
+		protected override void OnPaintBackground(PaintEventArgs e)
+		{
+		}
+
+		protected override void OnResize(System.EventArgs e)
+		{
+			// RotateAngle must be one of 0, 90, 180 or 270 to be drawn by OnPaint; an unmatched
+			// orientation keeps the previous angle and layout.
+			switch(Microsoft.WindowsCE.Forms.SystemSettings.ScreenOrientation)
+			{
+				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle0:
+					RotateAngle = 0;
+					mBtn.UpImage =  Magic8Ball.Properties.Resources.btnAboutClose;
+					mBtn.DownImage = Magic8Ball.Properties.Resources.btnAboutClose_Down;
+					mBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
+					mBtn.Location = new Point((Width - mBtn.Width)/2, Height - mBtn.Height);
+					break;
+				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle90:
+					RotateAngle = 90;
+					mBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
+					mBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
+					// Width and height are swapped because the button images are turned a quarter.
+					mBtn.Size = new Size(58/GameForm.VGAMultiplier,125/GameForm.VGAMultiplier);
+					mBtn.Location = new Point(0, (Height - mBtn.Height)/2);
+					break;
+				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle180:
+					RotateAngle = 180;
+					mBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
+					mBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
+					mBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
+					mBtn.Location = new Point((Width - mBtn.Width)/2, 0);
+					break;
+				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle270:
+					RotateAngle = 270;
+					mBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
+					mBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
+					mBtn.Size = new Size(58/GameForm.VGAMultiplier,125/GameForm.VGAMultiplier);
+					mBtn.Location = new Point(Width - mBtn.Width, (Height - mBtn.Height)/2);
+					break;
+			}
+
+			// Forces a repaint with the new angle.
+			Invalidate();
+		}
+
+		private void frmAbout_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+		{
+			System.GC.Collect();
+		}
+	}
+}
