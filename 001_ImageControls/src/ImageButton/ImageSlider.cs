@@ -120,9 +120,9 @@ namespace ImageButton
                 {
                     m_MinValue = value;
                 }
-                // Offset used to turn pixel steps into values. MinValue 1 gives 1, and MinValue -5
-                // gives 5.
-                toZero = Math.Abs(-MinValue);
+                // Offset used to turn pixel steps into values: the minimum itself, so MinValue 1
+                // gives 1, and MinValue -5 gives -5.
+                toZero = MinValue;
                 // Every change of the minimum also moves the current value to the new minimum.
                 CurrentValue = MinValue;
                 doUpdate();
@@ -361,9 +361,9 @@ namespace ImageButton
                     lastCursorCoordinates = pt;
                     Invalidate();
                     // Value under the pointer. With 18 points per step and offset 1, X 40 gives
-                    // ceil(2.22) + 1 = 4. The stored value is not clamped here. The event receives
+                    // floor(2.22) + 1 = 3. The stored value is not clamped here. The event receives
                     // the clamped CurrentValue.
-                    int k = (int)Math.Ceiling((double)e.X / (double)pointsPerChange) + toZero;
+                    int k = (int)Math.Floor((double)e.X / (double)pointsPerChange) + toZero;
                     if (k != m_CurrentValue)
                     {
                         m_CurrentValue = k;
