@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Resources;
 using ImageControls;
 using Microsoft.WindowsCE.Forms;
+using ScreenOrientation = Microsoft.WindowsCE.Forms.ScreenOrientation;
 
 using Magic8Ball.Properties;
 
@@ -158,7 +159,18 @@ namespace Magic8Ball
             mResetTimer.Tick += new EventHandler(mResetTimer_Tick);
             mResetTimer.Enabled = true;
             SystemCalls.SendKey(252);
+            GameForm_Resize(this, EventArgs.Empty);
 		}
+
+        /// <summary>
+        /// Copies an embedded resource into a MemoryStream, whose GetBuffer LoadImages reads.
+        /// </summary>
+        private static MemoryStream ReadResource(string name)
+        {
+            MemoryStream stream = new MemoryStream();
+            Assembly.GetExecutingAssembly().GetManifestResourceStream(name).CopyTo(stream);
+            return stream;
+        }
         /// <summary>
         /// Key 252 is also sent by the constructor and on activation.
         /// </summary>
@@ -220,10 +232,10 @@ namespace Magic8Ball
             IImage btnCloseDownImage = null;
             IImage btnConfigImage = null;
             IImage btnConfigDownImage = null;
-            IImagingFactory factory = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
+            IImagingFactory factory = new ImagingFactory();
             
 
-            MemoryStream stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.Ball.png");
+            MemoryStream stream = ReadResource("Magic8Ball.Images.Ball.png");
             // GetBuffer returns the whole underlying array, which can be longer than the data.
             // That is why the byte count passed to the factory is stream.Length and not
             // buffer.Length.
@@ -232,42 +244,42 @@ namespace Magic8Ball
             // With BufferDisposalFlagNone the factory does not free the managed buffer.
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out bkgImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.Message.png");
+            stream = ReadResource("Magic8Ball.Images.Message.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out msgImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.BallShadow.png");
+            stream = ReadResource("Magic8Ball.Images.BallShadow.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out shadowImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.btnAbout.png");
+            stream = ReadResource("Magic8Ball.Images.btnAbout.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out btnAboutImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.btnAbout_Down.png");
+            stream = ReadResource("Magic8Ball.Images.btnAbout_Down.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out btnAboutDownImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.btnClose.png");
+            stream = ReadResource("Magic8Ball.Images.btnClose.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out btnCloseImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.btnClose_Down.png");
+            stream = ReadResource("Magic8Ball.Images.btnClose_Down.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out btnCloseDownImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.btnConfig.png");
+            stream = ReadResource("Magic8Ball.Images.btnConfig.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out btnConfigImage);
 
-            stream = (MemoryStream)Assembly.GetExecutingAssembly().GetManifestResourceStream("Magic8Ball.Images.btnConfigDown.png");
+            stream = ReadResource("Magic8Ball.Images.btnConfigDown.png");
             buffer = stream.GetBuffer();
             cb = (uint)stream.Length;
             factory.CreateImageFromBuffer(buffer, cb, BufferDisposalFlag.BufferDisposalFlagNone, out btnConfigDownImage);
@@ -585,6 +597,7 @@ namespace Magic8Ball
             this.Name = "GameForm";
             this.Text = "Magic8Ball";
             this.WindowState = FormWindowState.Maximized;
+            this.FormBorderStyle = FormBorderStyle.None;
             this.Deactivate += new EventHandler(GameForm_Deactivate);
             this.Activated += new EventHandler(GameForm_Activated);
             this.Resize += new EventHandler(GameForm_Resize);
@@ -626,7 +639,7 @@ namespace Magic8Ball
                 DisposeBackBuffer();
 
 
-                myBackBuffer = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height, PixelFormat.Format16bppRgb565);
+                myBackBuffer = new Bitmap(this.ClientRectangle.Width, this.ClientRectangle.Height, PixelFormat.Format24bppRgb);
                 myBackBufferGraphics = Graphics.FromImage(myBackBuffer);
             }
         }

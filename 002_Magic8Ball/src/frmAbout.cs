@@ -91,6 +91,7 @@ namespace Magic8Ball
 			this.Name = "frmAbout";
 			this.Text = "frmAbout";
 			this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.frmAbout_Closing);
 			this.ResumeLayout(false);
 
