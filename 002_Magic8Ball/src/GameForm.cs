@@ -591,7 +591,7 @@ namespace Magic8Ball
             this.SuspendLayout();
             this.AutoScaleDimensions = new SizeF(96F, 96F);
             this.AutoScaleMode = AutoScaleMode.Dpi;
-            this.AutoScroll = true;
+            this.AutoScroll = false;
             this.ClientSize = new Size(240, 320);
             this.Location = new Point(0, 0);
             this.Name = "GameForm";

@@ -84,7 +84,7 @@ namespace Magic8Ball
 			//
 			this.AutoScaleDimensions = new System.Drawing.SizeF(192F, 192F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-			this.AutoScroll = true;
+			this.AutoScroll = false;
 			this.BackColor = System.Drawing.Color.Black;
 			this.ClientSize = new System.Drawing.Size(480, 640);
 			this.Location = new System.Drawing.Point(0, 0);
