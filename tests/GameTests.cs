@@ -45,15 +45,10 @@ namespace Tests
             return game;
         }
 
-        static T Part<T>(object form, string name)
-        {
-            return Drive.Get<T>(form, name);
-        }
-
         static void Close(GameForm game)
         {
-            Part<System.Windows.Forms.Timer>(game, "mTimer").Enabled = false;
-            Part<System.Windows.Forms.Timer>(game, "mResetTimer").Enabled = false;
+            Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled = false;
+            Drive.Get<System.Windows.Forms.Timer>(game, "mResetTimer").Enabled = false;
             game.Dispose();
         }
 
@@ -64,14 +59,14 @@ namespace Tests
             GameForm game = new GameForm();
             Assert.Equal(252, SystemCalls.LastKey);
             game.Show();
-            Assert.Equal(new Size(240, 320), Part<Bitmap>(game, "background").Size);
-            Assert.Equal(new Size(240, 75), Part<Bitmap>(game, "message").Size);
-            ImageControls.ImageButton exit = Part<ImageControls.ImageButton>(game, "mExitBtn");
+            Assert.Equal(new Size(240, 320), Drive.Get<Bitmap>(game, "background").Size);
+            Assert.Equal(new Size(240, 75), Drive.Get<Bitmap>(game, "message").Size);
+            ImageControls.ImageButton exit = Drive.Get<ImageControls.ImageButton>(game, "mExitBtn");
             Assert.Equal(new Rectangle(204, 0, 36, 36), exit.Bounds);
             Drive.AssertColor(Color.FromArgb(0xc0, 0x30, 0x30), ((Bitmap)exit.UpImage).GetPixel(18, 18));
 
             WaitForFades(game);
-            Bitmap shown = Part<Bitmap>(game, "myBackBuffer");
+            Bitmap shown = Drive.Get<Bitmap>(game, "myBackBuffer");
             Drive.AssertColor(Swirl, shown.GetPixel(120, 10));
             Drive.AssertColor(Message, shown.GetPixel(120, 300));
             Close(game);
@@ -96,13 +91,13 @@ namespace Tests
             Shake(game, 20, 60);
             Shake(game, 200, 60, 20, 60, 200, 60, 20, 60, 200, 60, 20, 60);
             Shake(game, 200, 250, 20, 60, 200, 250, 20, 60);
-            Assert.Null(Part<Bitmap>(game, "answer"));
+            Assert.Null(Drive.Get<Bitmap>(game, "answer"));
 
             Shake(game, 200, 250, 20, 60, 200, 250, 20, 60, 200, 250);
-            Assert.NotNull(Part<Bitmap>(game, "answer"));
+            Assert.NotNull(Drive.Get<Bitmap>(game, "answer"));
             WaitForFades(game);
-            Bitmap shown = Part<Bitmap>(game, "myBackBuffer");
-            Drive.AssertColor(Part<Bitmap>(game, "answerStrip").GetPixel(0, 0), shown.GetPixel(120, 160));
+            Bitmap shown = Drive.Get<Bitmap>(game, "myBackBuffer");
+            Drive.AssertColor(Drive.Get<Bitmap>(game, "answerStrip").GetPixel(0, 0), shown.GetPixel(120, 160));
             Drive.AssertColor(Message, shown.GetPixel(120, 300));
             Close(game);
         }
@@ -114,20 +109,20 @@ namespace Tests
             GameForm game = Start();
             try
             {
-                ImageControls.ImageButton french = Part<ImageControls.ImageButton>(game, "btnFrench");
-                Drive.Click(Part<ImageControls.ImageButton>(game, "mConfigBtn"));
+                ImageControls.ImageButton french = Drive.Get<ImageControls.ImageButton>(game, "btnFrench");
+                Drive.Click(Drive.Get<ImageControls.ImageButton>(game, "mConfigBtn"));
                 Assert.True(french.Visible);
-                Assert.False(Part<ImageControls.ImageButton>(game, "mExitBtn").Enabled);
-                Assert.False(Part<ImageControls.ImageButton>(game, "mAboutBtn").Enabled);
+                Assert.False(Drive.Get<ImageControls.ImageButton>(game, "mExitBtn").Enabled);
+                Assert.False(Drive.Get<ImageControls.ImageButton>(game, "mAboutBtn").Enabled);
 
                 Drive.Click(french);
                 Assert.False(french.Visible);
-                Assert.True(Part<ImageControls.ImageButton>(game, "mExitBtn").Enabled);
+                Assert.True(Drive.Get<ImageControls.ImageButton>(game, "mExitBtn").Enabled);
                 Assert.Equal("French", Settings.GetSetting("Language", "English"));
-                Drive.AssertColor(French, Part<Bitmap>(game, "answerStrip").GetPixel(0, 0));
+                Drive.AssertColor(French, Drive.Get<Bitmap>(game, "answerStrip").GetPixel(0, 0));
 
                 GameForm next = new GameForm();
-                Drive.AssertColor(French, Part<Bitmap>(next, "answerStrip").GetPixel(0, 0));
+                Drive.AssertColor(French, Drive.Get<Bitmap>(next, "answerStrip").GetPixel(0, 0));
                 Close(next);
             }
             finally
@@ -149,18 +144,18 @@ namespace Tests
             {
                 closer.Stop();
                 about = Application.OpenForms.OfType<frmAbout>().Single();
-                polling = Part<System.Windows.Forms.Timer>(game, "mTimer").Enabled;
+                polling = Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled;
                 picture = Drive.Paint(about).GetPixel(120, 100);
-                Drive.Click(Part<ImageControls.ImageButton>(about, "mBtn"));
+                Drive.Click(Drive.Get<ImageControls.ImageButton>(about, "mBtn"));
             };
             closer.Start();
-            Drive.Click(Part<ImageControls.ImageButton>(game, "mAboutBtn"));
+            Drive.Click(Drive.Get<ImageControls.ImageButton>(game, "mAboutBtn"));
 
             Assert.False(polling);
             Drive.AssertColor(About, picture);
             Assert.True(about.IsDisposed);
-            Assert.True(Part<bool>(game, "messageInProgress"));
-            Assert.True(Part<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
+            Assert.True(Drive.Get<bool>(game, "messageInProgress"));
+            Assert.True(Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
             WaitForFades(game);
             Close(game);
         }
@@ -172,7 +167,7 @@ namespace Tests
             Thread program = new Thread(() =>
             {
                 game = new GameForm();
-                game.Shown += delegate { Drive.Click(Part<ImageControls.ImageButton>(game, "mExitBtn")); };
+                game.Shown += delegate { Drive.Click(Drive.Get<ImageControls.ImageButton>(game, "mExitBtn")); };
                 Application.Run(game);
             });
             program.Start();
@@ -191,25 +186,25 @@ namespace Tests
                 SystemSettings.ScreenOrientation = ScreenOrientation.Angle90;
                 game.Size = new Size(320, 240);
                 about.Size = new Size(320, 240);
-                Assert.Equal(new Rectangle(0, 89, 29, 62), Part<ImageControls.ImageButton>(about, "mBtn").Bounds);
+                Assert.Equal(new Rectangle(0, 89, 29, 62), Drive.Get<ImageControls.ImageButton>(about, "mBtn").Bounds);
                 Drive.AssertColor(About, Drive.Paint(about).GetPixel(300, 120));
-                Assert.Equal(new Point(284, 0), Part<ImageControls.ImageButton>(game, "mAboutBtn").Location);
-                Assert.Equal(new Point(284, 204), Part<ImageControls.ImageButton>(game, "mExitBtn").Location);
-                Assert.Equal(new Size(36, 72), Part<ImageControls.ImageButton>(game, "btnEnglish").Size);
-                Assert.Equal(new Size(320, 240), Part<Bitmap>(game, "background").Size);
-                Assert.Equal(new Point(130, 90), Part<Point>(game, "answerArea"));
+                Assert.Equal(new Point(284, 0), Drive.Get<ImageControls.ImageButton>(game, "mAboutBtn").Location);
+                Assert.Equal(new Point(284, 204), Drive.Get<ImageControls.ImageButton>(game, "mExitBtn").Location);
+                Assert.Equal(new Size(36, 72), Drive.Get<ImageControls.ImageButton>(game, "btnEnglish").Size);
+                Assert.Equal(new Size(320, 240), Drive.Get<Bitmap>(game, "background").Size);
+                Assert.Equal(new Point(130, 90), Drive.Get<Point>(game, "answerArea"));
 
                 SystemSettings.ScreenOrientation = ScreenOrientation.Angle270;
                 game.Size = new Size(321, 240);
                 game.Size = new Size(320, 240);
                 Assert.Equal(245, GameForm.GameArea.X);
-                Assert.Equal(new Size(75, 240), Part<Bitmap>(game, "message").Size);
+                Assert.Equal(new Size(75, 240), Drive.Get<Bitmap>(game, "message").Size);
 
 
                 SystemSettings.ScreenOrientation = ScreenOrientation.Angle0;
                 game.Size = new Size(240, 320);
-                Assert.Same(Part<Bitmap>(game, "orig_background"), Part<Bitmap>(game, "background"));
-                Assert.Equal(new Point(204, 0), Part<ImageControls.ImageButton>(game, "mExitBtn").Location);
+                Assert.Same(Drive.Get<Bitmap>(game, "orig_background"), Drive.Get<Bitmap>(game, "background"));
+                Assert.Equal(new Point(204, 0), Drive.Get<ImageControls.ImageButton>(game, "mExitBtn").Location);
             }
             finally
             {
@@ -224,16 +219,16 @@ namespace Tests
         {
             GameForm game = Start();
             Drive.Call(game, "OnDeactivate", EventArgs.Empty);
-            Assert.False(Part<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
-            Assert.False(Part<System.Windows.Forms.Timer>(game, "mResetTimer").Enabled);
-            Assert.Null(Part<Sensors.IGSensor>(game, "myGSensor"));
+            Assert.False(Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
+            Assert.False(Drive.Get<System.Windows.Forms.Timer>(game, "mResetTimer").Enabled);
+            Assert.Null(Drive.Get<Sensors.IGSensor>(game, "myGSensor"));
 
             SystemCalls.SendKey(0);
             Drive.Call(game, "OnActivated", EventArgs.Empty);
             Assert.Equal(252, SystemCalls.LastKey);
-            Assert.NotNull(Part<Sensors.IGSensor>(game, "myGSensor"));
-            Assert.True(Part<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
-            Assert.True(Part<System.Windows.Forms.Timer>(game, "mResetTimer").Enabled);
+            Assert.NotNull(Drive.Get<Sensors.IGSensor>(game, "myGSensor"));
+            Assert.True(Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
+            Assert.True(Drive.Get<System.Windows.Forms.Timer>(game, "mResetTimer").Enabled);
             Close(game);
         }
 
