@@ -114,6 +114,7 @@ namespace Tests
                 Assert.True(french.Visible);
                 Assert.False(Drive.Get<ImageControls.ImageButton>(game, "mExitBtn").Enabled);
                 Assert.False(Drive.Get<ImageControls.ImageButton>(game, "mAboutBtn").Enabled);
+                Assert.False(Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
 
                 Drive.Click(french);
                 Assert.False(french.Visible);
