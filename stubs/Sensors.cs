@@ -1,6 +1,7 @@
 // Stand-in for the phone's G-sensor library. A desktop has no accelerometer, so the mouse pointer
 // plays the sensor: its screen position is the X and Y of the vector and Z stays 0. Moving the
 // pointer fast back and forth shakes the phone.
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace Sensors
@@ -36,9 +37,10 @@ namespace Sensors
     {
         public GVector GetGVector()
         {
+            Point pointer = Cursor.Position;
             GVector vector = new GVector();
-            vector.X = Cursor.Position.X;
-            vector.Y = Cursor.Position.Y;
+            vector.X = pointer.X;
+            vector.Y = pointer.Y;
             return vector;
         }
 
