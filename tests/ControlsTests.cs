@@ -18,6 +18,9 @@ namespace Tests
                 g.FillRectangle(new SolidBrush(Magenta), 10, 0, 10, 10);
             }
             ImageControls.ImageButton button = new ImageControls.ImageButton() { Size = new Size(20, 10), UpImage = up, DownImage = Drive.Fill(Color.Blue, 20, 10) };
+            // Laid out to nothing, as in a minimized form, and back.
+            button.Size = Size.Empty;
+            button.Size = new Size(20, 10);
             int clicks = 0;
             button.Click += delegate { clicks++; };
 
@@ -44,6 +47,8 @@ namespace Tests
             };
             List<bool> reported = new List<bool>();
             box.CheckedChanged += delegate(object sender, bool isChecked) { reported.Add(isChecked); };
+            box.Size = Size.Empty;
+            box.Size = new Size(30, 30);
 
             Drive.AssertColor(Color.Gray, Drive.Paint(box).GetPixel(15, 15));
             Drive.Mouse(box, Drive.LeftDown, 15, 15);

@@ -269,6 +269,7 @@ namespace ImageButton
             {
                 components.Dispose();
             }
+            if (disposing) DisposeBackBuffer();
             base.Dispose(disposing);
         }
         private void InitializeComponent()
@@ -343,6 +344,7 @@ namespace ImageButton
                     new Rectangle(i, 0, Height, Height),
                     0, 0, mousedown.Width, mousedown.Height, GraphicsUnit.Pixel, ia);
             }
+            ia.Dispose();
 
             e.DrawImage(this.myBackBuffer, 0, 0);
 

@@ -115,7 +115,7 @@ namespace ImageControls
                 myBackBuffer.Height != ClientRectangle.Height)
             {
                 DisposeBackBuffer();
-                myBackBuffer = new Bitmap(ClientRectangle.Width, ClientRectangle.Height, PixelFormat.Format24bppRgb);
+                myBackBuffer = new Bitmap(Math.Max(1, ClientRectangle.Width), Math.Max(1, ClientRectangle.Height), PixelFormat.Format24bppRgb);
                 myBackBufferGraphics = System.Drawing.Graphics.FromImage(myBackBuffer);
             }
         }
@@ -175,6 +175,7 @@ namespace ImageControls
                 this.myBackBufferGraphics.DrawImage(img,
                     new Rectangle(0, 0, Width, Height),
                     0, 0, img.Width, img.Height, GraphicsUnit.Pixel, ia);
+                ia.Dispose();
             }
             e.DrawImage(this.myBackBuffer, 0, 0);
             
@@ -195,6 +196,7 @@ namespace ImageControls
             {
                 components.Dispose();
             }
+            if (disposing) DisposeBackBuffer();
             base.Dispose(disposing);
         }
         private void InitializeComponent()
