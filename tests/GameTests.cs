@@ -137,6 +137,8 @@ namespace Tests
         public void AboutStopsPollingAndCloseReturnsToTheGame()
         {
             GameForm game = Start();
+            Drive.Call(game, "getAnswer");
+            WaitForFades(game);
             frmAbout about = null;
             bool polling = true;
             Color picture = Color.Empty;
@@ -158,6 +160,19 @@ namespace Tests
             Assert.True(Drive.Get<bool>(game, "messageInProgress"));
             Assert.True(Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled);
             WaitForFades(game);
+
+            // The answer cleared for the dialog stays cleared when the screen turns.
+            SystemSettings.ScreenOrientation = ScreenOrientation.Angle90;
+            try
+            {
+                game.Size = new Size(320, 240);
+            }
+            finally
+            {
+                SystemSettings.ScreenOrientation = ScreenOrientation.Angle0;
+            }
+            game.Size = new Size(240, 320);
+            Assert.Null(Drive.Get<Bitmap>(game, "answer"));
             Close(game);
         }
 

@@ -420,8 +420,8 @@ namespace Magic8Ball
         }
 
         /// <summary>
-        /// Stops the sensor polling and clears the answer while the dialog is open. frmAboutShowing
-        /// makes OnPaint skip drawing until it closes.
+        /// Stops the sensor polling and clears the answer, with its unturned original, while the
+        /// dialog is open. frmAboutShowing makes OnPaint skip drawing until it closes.
         /// </summary>
         private void mAboutBtn_Click(object sender, EventArgs e)
         {
@@ -434,6 +434,11 @@ namespace Magic8Ball
             {
                 answer.Dispose();
                 answer = null;
+            }
+            if (orig_answer != null)
+            {
+                orig_answer.Dispose();
+                orig_answer = null;
             }
             // Handles pending messages before the modal dialog opens.
             Application.DoEvents();
@@ -561,6 +566,7 @@ namespace Magic8Ball
             mAboutBtn.Enabled = true;
             mTimer.Enabled = true;
             Settings.PutSetting("Language", "French");
+            if (answerStrip != null) answerStrip.Dispose();
             answerStrip = new Bitmap(Magic8Ball.Properties.Resources.Answers_French);
             transparency = 255;
         }
@@ -573,6 +579,7 @@ namespace Magic8Ball
             mAboutBtn.Enabled = true;
             mTimer.Enabled = true;
             Settings.PutSetting("Language", "English");
+            if (answerStrip != null) answerStrip.Dispose();
             answerStrip = new Bitmap(Magic8Ball.Properties.Resources.Answers_English);
             transparency = 255;
         }
@@ -759,6 +766,8 @@ namespace Magic8Ball
             // the strip must be at least 20 heights wide.
             int leftcoord = answerStrip.Height * randomizer.Next(0, 20); // Random answer
 
+            // A turned answer is a copy of its own, so it is released with the original.
+            if ((answer != null) && (answer != orig_answer)) answer.Dispose();
             if (orig_answer != null)
             {
                 orig_answer.Dispose();
@@ -807,6 +816,22 @@ namespace Magic8Ball
         {
             // This is called after a rotation, so things need to be moved/re-arranged
             if ((orig_background == null) || (orig_message == null)) return;
+
+            // Every picture is set again below, so the turned copies of the last call are released.
+            // The language buttons' pictures are never shared.
+            if (background != orig_background) background.Dispose();
+            if (message != orig_message) message.Dispose();
+            if ((answer != null) && (answer != orig_answer)) answer.Dispose();
+            if (mAboutBtn.UpImage != btnAbout) mAboutBtn.UpImage.Dispose();
+            if (mAboutBtn.DownImage != btnAboutDown) mAboutBtn.DownImage.Dispose();
+            if (mExitBtn.UpImage != btnExit) mExitBtn.UpImage.Dispose();
+            if (mExitBtn.DownImage != btnExitDown) mExitBtn.DownImage.Dispose();
+            if (mConfigBtn.UpImage != btnConfig) mConfigBtn.UpImage.Dispose();
+            if (mConfigBtn.DownImage != btnConfigDown) mConfigBtn.DownImage.Dispose();
+            btnEnglish.UpImage.Dispose();
+            btnEnglish.DownImage.Dispose();
+            btnFrench.UpImage.Dispose();
+            btnFrench.DownImage.Dispose();
 
             if (this.Width > this.Height)
             {

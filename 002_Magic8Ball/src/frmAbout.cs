@@ -67,6 +67,9 @@ namespace Magic8Ball
 				{
 					components.Dispose();
 				}
+				About.Dispose();
+				mBtn.UpImage.Dispose();
+				mBtn.DownImage.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -113,19 +116,28 @@ namespace Magic8Ball
 				case 90:
 					// The picture and the close button sit on opposite edges in every orientation,
 					// so they do not overlap.
-					e.Graphics.DrawImage(Rotator.RotateImage(RotateAngle, About)
-						, Width - About.Height
-						, (Height - About.Width)/2);
+					using (Image rotated = Rotator.RotateImage(RotateAngle, About))
+					{
+						e.Graphics.DrawImage(rotated
+							, Width - About.Height
+							, (Height - About.Width)/2);
+					}
 					break;
 				case 180:
-					e.Graphics.DrawImage(Rotator.RotateImage(RotateAngle, About)
-						, (Width - About.Width)/2
-						, Height - About.Height);
+					using (Image rotated = Rotator.RotateImage(RotateAngle, About))
+					{
+						e.Graphics.DrawImage(rotated
+							, (Width - About.Width)/2
+							, Height - About.Height);
+					}
 					break;
 				case 270:
-					e.Graphics.DrawImage(Rotator.RotateImage(RotateAngle, About)
-						, 0
-						, (Height - About.Width)/2);
+					using (Image rotated = Rotator.RotateImage(RotateAngle, About))
+					{
+						e.Graphics.DrawImage(rotated
+							, 0
+							, (Height - About.Width)/2);
+					}
 					break;
 				// Any other angle leaves only the black clear.
 				default:
@@ -145,6 +157,8 @@ namespace Magic8Ball
 		{
 			// RotateAngle must be one of 0, 90, 180 or 270 to be drawn by OnPaint; an unmatched
 			// orientation keeps the previous angle and layout.
+			Image oldUp = mBtn.UpImage;
+			Image oldDown = mBtn.DownImage;
 			switch(Microsoft.WindowsCE.Forms.SystemSettings.ScreenOrientation)
 			{
 				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle0:
@@ -177,6 +191,9 @@ namespace Magic8Ball
 					mBtn.Location = new Point(Width - mBtn.Width, (Height - mBtn.Height)/2);
 					break;
 			}
+			// Pictures that were replaced are released; they are never shared.
+			if ((oldUp != null) && (oldUp != mBtn.UpImage)) oldUp.Dispose();
+			if ((oldDown != null) && (oldDown != mBtn.DownImage)) oldDown.Dispose();
 
 			// Forces a repaint with the new angle.
 			Invalidate();
