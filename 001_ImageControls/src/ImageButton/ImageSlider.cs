@@ -16,11 +16,11 @@ namespace ImageButton
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.IContainer components;
+        private int m_MaxValue = 10;
         /// <summary>
         /// Always kept equal to MaxValue + 1 by the MaxValue setter; it is the top of the span used
         /// to work out pointsPerChange.
         /// </summary>
-        private int m_MaxValue = 10;
         private int m_intMax = 11;
         private int m_MinValue = 1;
         private int m_CurrentValue = 1;
@@ -288,7 +288,7 @@ namespace ImageButton
             DrawControl(g, pressed);
             g.Dispose();
         }
-        private void DrawControl(System.Drawing.Graphics e, bool pressed)
+        private void DrawControl(System.Drawing.Graphics g, bool pressed)
         {
 
             PrepareBackBuffer();
@@ -298,20 +298,20 @@ namespace ImageButton
             myBackBufferGraphics.Clear(Color.Black);
 
             System.Drawing.Image img = null;
-            System.Drawing.Image mousedown = null;
+            System.Drawing.Image slider = null;
             if (m_Image_BG != null)
             {
                 img = m_Image_BG;
             }
             if (m_Image_Slider != null && !pressed)
             {
-                mousedown = m_Image_Slider;
+                slider = m_Image_Slider;
             }
             if (m_Image_SliderDown != null)
             {
                 if (pressed)
                 {
-                    mousedown = m_Image_SliderDown;
+                    slider = m_Image_SliderDown;
                 }
             }
 
@@ -326,27 +326,27 @@ namespace ImageButton
                     new Rectangle(0, 0, Width, Height),
                     0, 0, img.Width, img.Height, GraphicsUnit.Pixel, ia);
             }
-            if (mousedown != null)
+            if (slider != null)
             {
-                int i = lastCursorCoordinates.X;
+                int left = lastCursorCoordinates.X;
                 // Keeps the square thumb inside the control. This matters because the drag stores
                 // the raw mouse X, which may lie outside it.
-                if (i >= Width - Height)
+                if (left >= Width - Height)
                 {
-                    i = Width - Height;
+                    left = Width - Height;
                 }
-                else if (i <= 0)
+                else if (left <= 0)
                 {
-                    i = 0;
+                    left = 0;
                 }
                 // The thumb image is scaled to a Height by Height square, whatever its own size.
-                myBackBufferGraphics.DrawImage(mousedown,
-                    new Rectangle(i, 0, Height, Height),
-                    0, 0, mousedown.Width, mousedown.Height, GraphicsUnit.Pixel, ia);
+                myBackBufferGraphics.DrawImage(slider,
+                    new Rectangle(left, 0, Height, Height),
+                    0, 0, slider.Width, slider.Height, GraphicsUnit.Pixel, ia);
             }
             ia.Dispose();
 
-            e.DrawImage(this.myBackBuffer, 0, 0);
+            g.DrawImage(this.myBackBuffer, 0, 0);
 
         }
 
@@ -365,10 +365,10 @@ namespace ImageButton
                     // Value under the pointer. With 18 points per step and offset 1, X 40 gives
                     // floor(2.22) + 1 = 3. The stored value is not clamped here. The event receives
                     // the clamped CurrentValue.
-                    int k = (int)Math.Floor((double)e.X / (double)pointsPerChange) + toZero;
-                    if (k != m_CurrentValue)
+                    int newValue = (int)Math.Floor((double)e.X / pointsPerChange) + toZero;
+                    if (newValue != m_CurrentValue)
                     {
-                        m_CurrentValue = k;
+                        m_CurrentValue = newValue;
                         if (ValueChanged != null)
                         {
                             ValueChanged(CurrentValue);

@@ -60,10 +60,9 @@ namespace ImageControls
             if (Capture)
             {
                 Point pt = new Point(e.X, e.Y);
-                Rectangle r = this.ClientRectangle;
                 // Repaints only when the pointer crosses the client edge, since only then does the
                 // look switch between pressed and up.
-                if (r.Contains(pt) != ClientRectangle.Contains(lastCursorCoordinates))
+                if (ClientRectangle.Contains(pt) != ClientRectangle.Contains(lastCursorCoordinates))
                 {
                     Invalidate();
                 }
@@ -140,7 +139,7 @@ namespace ImageControls
                 g.Dispose();
             }
         }
-        private void DrawButton(System.Drawing.Graphics e, bool pressed)
+        private void DrawButton(System.Drawing.Graphics g, bool pressed)
         {
 
             PrepareBackBuffer();
@@ -177,7 +176,7 @@ namespace ImageControls
                     0, 0, img.Width, img.Height, GraphicsUnit.Pixel, ia);
                 ia.Dispose();
             }
-            e.DrawImage(this.myBackBuffer, 0, 0);
+            g.DrawImage(this.myBackBuffer, 0, 0);
             
         }
         /// <summary>

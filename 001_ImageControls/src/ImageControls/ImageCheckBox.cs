@@ -192,7 +192,7 @@ namespace ImageControls
             DrawControl(g, pressed);
             g.Dispose();
         }
-        private void DrawControl(System.Drawing.Graphics e, bool pressed)
+        private void DrawControl(System.Drawing.Graphics g, bool pressed)
         {
 
             PrepareBackBuffer();
@@ -233,7 +233,7 @@ namespace ImageControls
                     0, 0, img.Width, img.Height, GraphicsUnit.Pixel, ia);
                 ia.Dispose();
             }
-            e.DrawImage(this.myBackBuffer, 0, 0);
+            g.DrawImage(this.myBackBuffer, 0, 0);
 
         }
 
@@ -242,10 +242,9 @@ namespace ImageControls
             if (Capture)
             {
                 Point pt = new Point(e.X, e.Y);
-                Rectangle r = this.ClientRectangle;
                 // Repaints only when the pointer moves into or out of the control, which is when
                 // the pressed look changes.
-                if (r.Contains(pt) != ClientRectangle.Contains(lastCursorCoordinates))
+                if (ClientRectangle.Contains(pt) != ClientRectangle.Contains(lastCursorCoordinates))
                 {
                     Invalidate();
                 }
