@@ -49,7 +49,7 @@ namespace Magic8Ball
         /// Shared by the answer fade and the message fade as their current alpha (0 to 255).
         /// OnPaint steps it and switches phases when it reaches 255.
         /// </summary>
-        private byte transparency = 0;
+        private byte alpha = 0;
         private bool answerInProgress = false;
         private bool frmAboutShowing = false;
         /// <summary>
@@ -80,7 +80,7 @@ namespace Magic8Ball
         /// orientation.
         /// </summary>
         public static Rectangle GameArea;
-        private int tmpX, tmpY;
+        private int portraitAnswerX, portraitAnswerY;
         /// <summary>
         /// Art is laid out for a 480-pixel-wide screen and every size is divided by this. On a
         /// 240-wide screen it stays 2, so a 72 px button becomes 36 px.
@@ -140,7 +140,6 @@ namespace Magic8Ball
             this.Controls.Add(mConfigBtn);
 
             this.WindowState = FormWindowState.Maximized;
-            string application_directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             Language = Settings.GetSetting("Language", "English");
             LoadImages();
             CreateLanguageOptions();
@@ -311,10 +310,10 @@ namespace Magic8Ball
                 answerArea = new Point((dimensions.Width/2)- 122 / VGAMultiplier/2, (dimensions.Height + dimensions.Y)/2 - 122 / VGAMultiplier/2);
                 // answerArea centres the answer on that square. X = W/2 - 122/VGAMultiplier/2 and
                 // Y = (bottom + top)/2 - the same half size. For 240x320 with a multiplier of 2
-                // that is (120 - 30, 160 - 30) = (90, 130). tmpX and tmpY keep this portrait
-                // position for GameForm_Resize.
-                tmpX = answerArea.X;
-                tmpY = answerArea.Y;
+                // that is (120 - 30, 160 - 30) = (90, 130). portraitAnswerX and portraitAnswerY keep
+                // this portrait position for GameForm_Resize.
+                portraitAnswerX = answerArea.X;
+                portraitAnswerY = answerArea.Y;
                 // The background is copied before the message is drawn onto the same canvas, so it
                 // holds the ball without the message strip.
                 orig_background = new Bitmap(actual);
@@ -429,7 +428,7 @@ namespace Magic8Ball
             frmAboutShowing = true;
             answerInProgress = false;
             messageInProgress = false;
-            transparency = 255;
+            alpha = 255;
             if (answer != null)
             {
                 answer.Dispose();
@@ -475,7 +474,7 @@ namespace Magic8Ball
                     if (ShakeCount > 100) ShakeCount = 5;
                     if (!isShaking && lastShake.AddMilliseconds(300) < DateTime.Now && wasShaken && ShakeCount >= 5 && !answerInProgress)
                     {
-                        transparency = 0;
+                        alpha = 0;
                         getAnswer();
                         ShakeCount = 0;
                         wasShaken = false;
@@ -568,7 +567,7 @@ namespace Magic8Ball
             Settings.PutSetting("Language", "French");
             if (answerStrip != null) answerStrip.Dispose();
             answerStrip = new Bitmap(Magic8Ball.Properties.Resources.Answers_French);
-            transparency = 255;
+            alpha = 255;
         }
 
         void btnEnglish_Click(object sender, EventArgs e)
@@ -581,7 +580,7 @@ namespace Magic8Ball
             Settings.PutSetting("Language", "English");
             if (answerStrip != null) answerStrip.Dispose();
             answerStrip = new Bitmap(Magic8Ball.Properties.Resources.Answers_English);
-            transparency = 255;
+            alpha = 255;
         }
 
         protected override void Dispose(bool disposing)
@@ -616,7 +615,7 @@ namespace Magic8Ball
         /// </summary>
         private void mExitBtn_Click(object sender, System.EventArgs e)
         {
-            transparency = 255;
+            alpha = 255;
             this.Dispose();
             Application.Exit();
         }
@@ -673,7 +672,7 @@ namespace Magic8Ball
                 {
                     if (answerInProgress)
                     {
-                        GraphicsAPI.DrawAlpha(myBackBufferGraphics, answer, transparency, answerArea.X, answerArea.Y);
+                        GraphicsAPI.DrawAlpha(myBackBufferGraphics, answer, alpha, answerArea.X, answerArea.Y);
                     }
                     else
                     {
@@ -682,13 +681,13 @@ namespace Magic8Ball
                     // Answer fade steps by 5. Starting at 0 it lands exactly on 255 after 51
                     // frames. A start value that is not a multiple of 5 would wrap the byte past
                     // 255 instead of ending the fade.
-                    transparency += 5;
+                    alpha += 5;
                 }
                 if ((message != null) && !answerInProgress)
                 {
                     if (messageInProgress)
                     {
-                        GraphicsAPI.DrawAlpha(myBackBufferGraphics, message, transparency, GameArea.X, GameArea.Y);
+                        GraphicsAPI.DrawAlpha(myBackBufferGraphics, message, alpha, GameArea.X, GameArea.Y);
                     }
                     else
                     {
@@ -696,20 +695,20 @@ namespace Magic8Ball
                     }
                     // The step is done in int arithmetic and clamped to 255, so the byte cannot
                     // wrap here.
-                    if (transparency + 20 < 255)
+                    if (alpha + 20 < 255)
                     {
-                        transparency += 20;
+                        alpha += 20;
                     }
                     else
                     {
-                        transparency = 255;
+                        alpha = 255;
                     }
                 }
                 // blit to visible surface
                 e.Graphics.DrawImage(myBackBuffer, 0, 0);
 
                 // Now do state logic
-                if (transparency < 255)
+                if (alpha < 255)
                 {
                     // Pending input and timer messages run between fade frames.
                     Application.DoEvents();
@@ -721,7 +720,7 @@ namespace Magic8Ball
                     // next frame.
                     if (answerInProgress)
                     {
-                        transparency = 0;
+                        alpha = 0;
                         answerInProgress = false;
                         messageInProgress = true;
                         Invalidate();
@@ -732,7 +731,7 @@ namespace Magic8Ball
                         // The message fade has finished. This ends the repaint loop and lets
                         // mTimer_Tick read the sensor again.
                         messageInProgress = false;
-                        transparency = 0;
+                        alpha = 0;
                     }
                 }
             }
@@ -877,8 +876,8 @@ namespace Magic8Ball
                     btnFrench.Size = new Size(144/VGAMultiplier, 72/VGAMultiplier);
                     btnFrench.Location = new Point(this.Width / 2 + (this.Width / 2 - btnFrench.Width) / 2, 
                                                     (this.Height - btnFrench.Height) / 2);
-                    answerArea.X = tmpX;
-                    answerArea.Y = tmpY;
+                    answerArea.X = portraitAnswerX;
+                    answerArea.Y = portraitAnswerY;
                     break;
                 case ScreenOrientation.Angle90:
                     RotateAngle = 90;
@@ -892,8 +891,8 @@ namespace Magic8Ball
                     btnFrench.Location = new Point((this.Width - btnFrench.Width) / 2, 
                                                     this.Height/2 + (this.Height/2 - btnFrench.Height) / 2);
                     // The screen is landscape, so the portrait answer position is transposed.
-                    answerArea.X = tmpY;
-                    answerArea.Y = tmpX;
+                    answerArea.X = portraitAnswerY;
+                    answerArea.Y = portraitAnswerX;
                     break;
                 case ScreenOrientation.Angle180:
                     RotateAngle = 180;
@@ -906,8 +905,8 @@ namespace Magic8Ball
                                                     (this.Height - btnFrench.Height) / 2);
                     btnEnglish.Location = new Point(this.Width / 2 + (this.Width / 2 - btnEnglish.Width) / 2,
                                                     (this.Height - btnEnglish.Height) / 2);
-                    answerArea.X = tmpX;
-                    answerArea.Y = tmpY;
+                    answerArea.X = portraitAnswerX;
+                    answerArea.Y = portraitAnswerY;
                     break;
                 case ScreenOrientation.Angle270:
                     RotateAngle = 270;
@@ -921,8 +920,8 @@ namespace Magic8Ball
                                                     (this.Height / 2 - btnFrench.Height) / 2);
                     btnEnglish.Location = new Point((this.Width - btnEnglish.Width) / 2,
                                                     this.Height / 2 + (this.Height / 2 - btnEnglish.Height) / 2);
-                    answerArea.X = tmpY;
-                    answerArea.Y = tmpX;
+                    answerArea.X = portraitAnswerY;
+                    answerArea.Y = portraitAnswerX;
                     break;
             }
 
@@ -958,7 +957,7 @@ namespace Magic8Ball
         {
             mTimer.Enabled = false;
             mResetTimer.Enabled = false;
-            transparency = 255;
+            alpha = 255;
             // Dereference 
             if (myGSensor != null) myGSensor.Dispose();
             myGSensor = null;
