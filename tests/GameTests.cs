@@ -149,7 +149,7 @@ namespace Tests
                 about = Application.OpenForms.OfType<frmAbout>().Single();
                 polling = Drive.Get<System.Windows.Forms.Timer>(game, "mTimer").Enabled;
                 picture = Drive.Paint(about).GetPixel(120, 100);
-                Drive.Click(Drive.Get<ImageControls.ImageButton>(about, "mBtn"));
+                Drive.Click(Drive.Get<ImageControls.ImageButton>(about, "mCloseBtn"));
             };
             closer.Start();
             Drive.Click(Drive.Get<ImageControls.ImageButton>(game, "mAboutBtn"));
@@ -202,7 +202,7 @@ namespace Tests
                 SystemSettings.ScreenOrientation = ScreenOrientation.Angle90;
                 game.Size = new Size(320, 240);
                 about.Size = new Size(320, 240);
-                Assert.Equal(new Rectangle(0, 89, 29, 62), Drive.Get<ImageControls.ImageButton>(about, "mBtn").Bounds);
+                Assert.Equal(new Rectangle(0, 89, 29, 62), Drive.Get<ImageControls.ImageButton>(about, "mCloseBtn").Bounds);
                 Drive.AssertColor(About, Drive.Paint(about).GetPixel(300, 120));
                 Assert.Equal(new Point(284, 0), Drive.Get<ImageControls.ImageButton>(game, "mAboutBtn").Location);
                 Assert.Equal(new Point(284, 204), Drive.Get<ImageControls.ImageButton>(game, "mExitBtn").Location);

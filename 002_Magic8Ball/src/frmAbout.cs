@@ -14,7 +14,7 @@ namespace Magic8Ball
 		/// Required designer variable.
 		/// </summary>
 		private System.ComponentModel.IContainer components = null;
-		private ImageButton mBtn = new ImageButton();
+		private ImageButton mCloseBtn = new ImageButton();
 
 		public frmAbout()
 		{
@@ -23,16 +23,16 @@ namespace Magic8Ball
 			//
 			InitializeComponent();
 
-			mBtn.UpImage =  Magic8Ball.Properties.Resources.btnAboutClose;
-			mBtn.DownImage = Magic8Ball.Properties.Resources.btnAboutClose_Down;
-			mBtn.Click += new EventHandler(mBtn_Click);
+			mCloseBtn.UpImage =  Magic8Ball.Properties.Resources.btnAboutClose;
+			mCloseBtn.DownImage = Magic8Ball.Properties.Resources.btnAboutClose_Down;
+			mCloseBtn.Click += new EventHandler(mCloseBtn_Click);
 
 			// Integer division, so with a VGAMultiplier of 2 the button is 62x29.
-			mBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
+			mCloseBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
 			// Uses the size before maximizing; OnResize places the button again whenever the size
 			// changes.
-			mBtn.Location = new Point((Width - mBtn.Width)/2, Height - mBtn.Height);
-			this.Controls.Add(mBtn);
+			mCloseBtn.Location = new Point((Width - mCloseBtn.Width)/2, Height - mCloseBtn.Height);
+			this.Controls.Add(mCloseBtn);
 
 			// Built once at the scaled size so painting only copies it; with a VGAMultiplier of 2
 			// this is 240x320.
@@ -51,7 +51,7 @@ namespace Magic8Ball
 			WindowState = FormWindowState.Maximized;
 		}
 
-		private void mBtn_Click(object sender, EventArgs e)
+		private void mCloseBtn_Click(object sender, EventArgs e)
 		{
 			Close();
 		}
@@ -68,8 +68,8 @@ namespace Magic8Ball
 					components.Dispose();
 				}
 				About.Dispose();
-				mBtn.UpImage.Dispose();
-				mBtn.DownImage.Dispose();
+				mCloseBtn.UpImage.Dispose();
+				mCloseBtn.DownImage.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -157,43 +157,43 @@ namespace Magic8Ball
 		{
 			// RotateAngle must be one of 0, 90, 180 or 270 to be drawn by OnPaint; an unmatched
 			// orientation keeps the previous angle and layout.
-			Image oldUp = mBtn.UpImage;
-			Image oldDown = mBtn.DownImage;
+			Image oldUp = mCloseBtn.UpImage;
+			Image oldDown = mCloseBtn.DownImage;
 			switch(Microsoft.WindowsCE.Forms.SystemSettings.ScreenOrientation)
 			{
 				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle0:
 					RotateAngle = 0;
-					mBtn.UpImage =  Magic8Ball.Properties.Resources.btnAboutClose;
-					mBtn.DownImage = Magic8Ball.Properties.Resources.btnAboutClose_Down;
-					mBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
-					mBtn.Location = new Point((Width - mBtn.Width)/2, Height - mBtn.Height);
+					mCloseBtn.UpImage =  Magic8Ball.Properties.Resources.btnAboutClose;
+					mCloseBtn.DownImage = Magic8Ball.Properties.Resources.btnAboutClose_Down;
+					mCloseBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
+					mCloseBtn.Location = new Point((Width - mCloseBtn.Width)/2, Height - mCloseBtn.Height);
 					break;
 				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle90:
 					RotateAngle = 90;
-					mBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
-					mBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
+					mCloseBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
+					mCloseBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
 					// Width and height are swapped because the button images are turned a quarter.
-					mBtn.Size = new Size(58/GameForm.VGAMultiplier,125/GameForm.VGAMultiplier);
-					mBtn.Location = new Point(0, (Height - mBtn.Height)/2);
+					mCloseBtn.Size = new Size(58/GameForm.VGAMultiplier,125/GameForm.VGAMultiplier);
+					mCloseBtn.Location = new Point(0, (Height - mCloseBtn.Height)/2);
 					break;
 				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle180:
 					RotateAngle = 180;
-					mBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
-					mBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
-					mBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
-					mBtn.Location = new Point((Width - mBtn.Width)/2, 0);
+					mCloseBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
+					mCloseBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
+					mCloseBtn.Size = new Size(125/GameForm.VGAMultiplier,58/GameForm.VGAMultiplier);
+					mCloseBtn.Location = new Point((Width - mCloseBtn.Width)/2, 0);
 					break;
 				case Microsoft.WindowsCE.Forms.ScreenOrientation.Angle270:
 					RotateAngle = 270;
-					mBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
-					mBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
-					mBtn.Size = new Size(58/GameForm.VGAMultiplier,125/GameForm.VGAMultiplier);
-					mBtn.Location = new Point(Width - mBtn.Width, (Height - mBtn.Height)/2);
+					mCloseBtn.UpImage =  Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose);
+					mCloseBtn.DownImage = Rotator.RotateImage(RotateAngle, Magic8Ball.Properties.Resources.btnAboutClose_Down);
+					mCloseBtn.Size = new Size(58/GameForm.VGAMultiplier,125/GameForm.VGAMultiplier);
+					mCloseBtn.Location = new Point(Width - mCloseBtn.Width, (Height - mCloseBtn.Height)/2);
 					break;
 			}
 			// Pictures that were replaced are released; they are never shared.
-			if ((oldUp != null) && (oldUp != mBtn.UpImage)) oldUp.Dispose();
-			if ((oldDown != null) && (oldDown != mBtn.DownImage)) oldDown.Dispose();
+			if ((oldUp != null) && (oldUp != mCloseBtn.UpImage)) oldUp.Dispose();
+			if ((oldDown != null) && (oldDown != mCloseBtn.DownImage)) oldDown.Dispose();
 
 			// Forces a repaint with the new angle.
 			Invalidate();
